@@ -1,0 +1,3 @@
+namespace Bravetec.Commons.View.Forms {
+	public enum OperationLevel { Main, Secondary }
+}
