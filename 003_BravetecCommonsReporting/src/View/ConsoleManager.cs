@@ -7,12 +7,12 @@ namespace Bravetec.Commons.Reporting.View
     /// <summary>
     /// Classe gérant la remontée d'erreur dans une RichTextBox passée en paramètre.
     /// </summary>
-    [Obsolete("Rather use the control Bravetec.Commons.View.Controls.LoggedMessageConsole")]
+    [Obsolete("Rather use the control Bravetec.Commons.View.LoggedMessageConsole")]
     public class ConsoleManager
 	{
 
 		private RichTextBox console;
-		private Form form;
+		private Control form;
 
 		private bool debug;
 
@@ -20,8 +20,8 @@ namespace Bravetec.Commons.Reporting.View
         /// Classe gérant la remontée d'erreur dans une RichTextBox passée en paramètre.
         /// </summary>
         /// <param name="console">RichTextBox où est logger la console</param>
-		/// <param name="form">Form parent de la RichTextBox, utilisée pour les appels depuis un autre thread</param>
-        public ConsoleManager(RichTextBox console, Form form)
+		/// <param name="form">Contrôle parent de la RichTextBox, utilisé pour les appels depuis un autre thread</param>
+        public ConsoleManager(RichTextBox console, Control form)
 		{
 			this.console = console;
 			this.form = form;

@@ -1,3 +1,3 @@
 namespace Bravetec.Commons.View.Forms {
-	public enum OperationLevel { Main, Secondary }
+	public enum OperationLevel { Primary, Secondary }
 }
