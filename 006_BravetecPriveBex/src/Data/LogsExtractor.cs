@@ -57,7 +57,7 @@ namespace Bravetec.PriveBex.Data
 
             System.Collections.Generic.List<string> logFiles = new System.Collections.Generic.List<string>();
             for (int p = startP; p >= endP; p--)
-                logFiles.Add(@"HttpZallarelExchange.log" + (p == -1 ? "" : @"." + p));
+                logFiles.Add(@"HttpIneoExchange.log" + (p == -1 ? "" : @"." + p));
 
             return logFiles;
         }

@@ -489,7 +489,7 @@ namespace Bravetec.PriveBex.Engine
 			return Array.IndexOf<string>(FIELDS, fieldName);
 		}
 		public void FillDatagrid(DataGridView dataGridView) {
-
+			dataGridView.DataSource = this;
 		}
 	}
 }
