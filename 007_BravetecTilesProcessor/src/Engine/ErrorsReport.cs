@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Bravetec.Commons.Data.Text;
-using Bravetec.Commons.Utils.System;
 
 namespace Bravetec.TilesProcessor.Engine
 {
