@@ -51,22 +51,6 @@ namespace Bravetec.Tests
             return form;
         }
 
-        private static string runProgram(params string[] args)
-        {
-            StringWriter output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                typeof(FormMain).Assembly.EntryPoint.Invoke(null, new object[] { args });
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
-        }
-
         private static string freePrefix()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -125,10 +109,10 @@ namespace Bravetec.Tests
         [Fact]
         public void ProgramRefusesMissingFolderAndFileAndBadArguments()
         {
-            Assert.Contains("No directory [/no/such/folder]", runProgram("-d", "/no/such/folder"));
-            Assert.Contains("No file [/no/such/route.csv]", runProgram("-f", "/no/such/route.csv"));
-            Assert.Contains("Arguments should start by -.", runProgram("d", "folder"));
-            Assert.Contains("Not enough arguments.", runProgram("-d"));
+            Assert.Contains("No directory [/no/such/folder]", ProgramOutput.Run(typeof(FormMain).Assembly, "-d", "/no/such/folder"));
+            Assert.Contains("No file [/no/such/route.csv]", ProgramOutput.Run(typeof(FormMain).Assembly, "-f", "/no/such/route.csv"));
+            Assert.Contains("Arguments should start by -.", ProgramOutput.Run(typeof(FormMain).Assembly, "d", "folder"));
+            Assert.Contains("Not enough arguments.", ProgramOutput.Run(typeof(FormMain).Assembly, "-d"));
         }
 
         [Fact]

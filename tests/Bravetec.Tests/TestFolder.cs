@@ -31,4 +31,26 @@ namespace Bravetec.Tests
             }
         }
     }
+
+    static class ProgramOutput
+    {
+        /// <summary>
+        /// Runs the Main of the program's assembly and returns what it printed.
+        /// </summary>
+        public static string Run(System.Reflection.Assembly program, params string[] args)
+        {
+            StringWriter output = new StringWriter();
+            TextWriter console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                program.EntryPoint.Invoke(null, new object[] { args });
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString().Replace("\r\n", "\n");
+        }
+    }
 }

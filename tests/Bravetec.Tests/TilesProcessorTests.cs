@@ -38,6 +38,13 @@ namespace Bravetec.Tests
         }
 
         [Fact]
+        public void ProgramRefusesBadArguments()
+        {
+            string output = ProgramOutput.Run(typeof(FormMain).Assembly, "-r", "routes.csv", "bounds.json") + ProgramOutput.Run(typeof(FormMain).Assembly, "r");
+            Assert.Equal("Not enougth arguments for content generation (-r)\nArguments should start by -.\n", output);
+        }
+
+        [Fact]
         public void ContentGenerationWritesTheLineViewLayers()
         {
             string baseFolder = TilesBaseFolder.Create();
