@@ -26,6 +26,7 @@ namespace Bravetec.TilesProcessor
         private LineViewManager lineViewManager;
         private Bitmap mapBitmap;
         private Dictionary<string, Bitmap> trackBitmaps = new Dictionary<string, Bitmap>();
+        private Bitmap bullet = Properties.Resources.frame;
 
         internal PictureBox pictureBoxPreview;
         internal PictureBox pictureBoxLineView;
@@ -91,7 +92,6 @@ namespace Bravetec.TilesProcessor
             pictureBoxLineView.Image = trackBitmaps[route.LineId];
             lineViewManager.PrepareLineViewPicture(pictureBoxLineView);
 
-            Bitmap bullet = Properties.Resources.frame;
             for (int i = 0; i < route.Stops.Count - 1; i++)
             {
                 string sectionFile = paths.GetSectionFile(route.LineId, route.Stops[i], route.Stops[i + 1]);
