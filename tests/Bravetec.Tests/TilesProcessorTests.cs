@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Bravetec.Commons.Map;
 using Bravetec.TilesProcessor;
@@ -167,12 +169,67 @@ namespace Bravetec.Tests
                 form.Show();
                 form.SetBaseFolder(baseFolder);
                 form.textBoxLines.Text = "L1, L9";
-                form.checkBox3StopsView.Checked = false;
                 string report = generate(form);
-                // L1 lacks its transformation file and its line view labels, L9 everything.
-                Assert.Contains(">>> LIGNES INCONNUES\r\nL1, L9\r\n", report);
+                // L1 lacks its transformation file and its line view labels, L9 everything; the
+                // 3-stops view of L1 is made all the same.
+                Assert.Contains(">>> LIGNES INCONNUES\r\nL9, L1\r\n", report);
                 Assert.Contains(">>> ARRETS NON TROUVES DANS UNE LIGNE\r\n  - Ligne [L1] : 'Gare' (1), 'Mairie' (2), 'Port' (3)\r\n", report);
+                Assert.Equal(new[] { "L1.png", "bounds.json" }, files(Path.Combine(baseFolder, "3stops-full"), "*"));
             }
+        }
+
+        /// <summary>
+        /// Sets one row of pixels of an image to a partly transparent colour, as antialiasing does.
+        /// </summary>
+        private static void addAntialiasedEdge(string path, int x, int y, int width)
+        {
+            Bitmap bitmap;
+            using (Bitmap file = new Bitmap(path))
+                bitmap = new Bitmap(file);
+            using (bitmap)
+            {
+                for (int i = x; i < x + width; i++)
+                    bitmap.SetPixel(i, y, Color.FromArgb(247, 150, 150, 150));
+                bitmap.Save(path, ImageFormat.Png);
+            }
+        }
+
+        [Fact]
+        public void PartlyTransparentTrackAndLabelsAreCut()
+        {
+            string baseFolder = TilesBaseFolder.Create();
+            string layers = Path.Combine(TilesBaseFolder.Input(baseFolder), "layers-3s");
+            addAntialiasedEdge(Path.Combine(layers, "L1-track.png"), 20, 98, 161);
+            addAntialiasedEdge(Path.Combine(layers, "terminus.png"), 16, 95, 14);
+            addAntialiasedEdge(Path.Combine(layers, "terminus.png"), 176, 95, 14);
+            Exception error = null;
+            using (FormMain form = new FormMain())
+            {
+                form.SetBaseFolder(baseFolder);
+                EngineFilesGenerator engine = form.CreateEngine();
+                string[] lines = form.Lines;
+                // A fill that never ends must fail the test, not block the run.
+                Thread generation = new Thread(() =>
+                {
+                    try
+                    {
+                        FormMain.Generate(engine, lines, true, false);
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                }) { IsBackground = true };
+                generation.Start();
+                Assert.True(generation.Join(TimeSpan.FromSeconds(60)), "The generation did not end");
+            }
+            Assert.Null(error);
+
+            string tmp = Path.Combine(baseFolder, "tmp");
+            Assert.Equal("20,98", File.ReadAllText(Path.Combine(tmp, "sections-3s", "L1-1-2.png.pos")));
+            Assert.Equal("101,98", File.ReadAllText(Path.Combine(tmp, "sections-3s", "L1-2-3.png.pos")));
+            Assert.Equal("16,95", File.ReadAllText(Path.Combine(tmp, "stops-3s", "1-t.png.pos")));
+            Assert.Equal("176,95", File.ReadAllText(Path.Combine(tmp, "stops-3s", "3-t.png.pos")));
         }
     }
 }

@@ -167,9 +167,8 @@ namespace Bravetec.TilesProcessor.Engine
                     }
                     else
                     {
-                        var newBitmap = new System.Drawing.Bitmap(stopLabelPosition.Width, stopLabelPosition.Height, bitmap.PixelFormat);
+                        var newBitmap = unmaskedBitmap.Clone(stopLabelPosition, bitmap.PixelFormat);
                         newBitmap.SetResolution(90, 90);
-                        Graphics.FromImage(newBitmap).DrawImage(unmaskedBitmap, 0, 0, stopLabelPosition, GraphicsUnit.Pixel);
                         // The label's rectangle is cleared at once, so a later stop whose fill
                         // reaches the same pixels finds them unvisited and can copy them again.
                         eraseBitmap(unmaskedBitmap, stopLabelPosition);
@@ -387,9 +386,8 @@ namespace Bravetec.TilesProcessor.Engine
 
                 if (newSection.Width > 0 && newSection.Height > 0)
                 {
-                    Bitmap newBitmap = new Bitmap(newSection.Width, newSection.Height, trackImageBitmap.PixelFormat);
+                    Bitmap newBitmap = unmaskedBitmap.Clone(newSection, trackImageBitmap.PixelFormat);
                     newBitmap.SetResolution(90, 90);
-                    Graphics.FromImage(newBitmap).DrawImage(unmaskedBitmap, 0, 0, newSection, GraphicsUnit.Pixel);
                     eraseBitmap(unmaskedBitmap, newSection);
                     string newLabelFile = Path.Combine(exportFolder, sectionNames[i] + ".png");
                     newBitmap.Save(newLabelFile, System.Drawing.Imaging.ImageFormat.Png);
@@ -535,9 +533,14 @@ namespace Bravetec.TilesProcessor.Engine
                 Bitmap bitmap = new Bitmap(backgroundMap);
                 Graphics bitmapGraphics = Graphics.FromImage(bitmap);
 
-                // A missing sections file returns null here, and that case is not checked in this
-                // method.
+                // A missing sections file returns null here: the line is already declared unknown
+                // and is skipped.
                 string[] stops = this.ExtractLineSections(lineNumber);
+                if (stops == null)
+                {
+                    bitmap.Dispose();
+                    continue;
+                }
                 // Stop 0 and the section that leaves it are pasted when i is 1. The loop then
                 // pastes each section (i, i+1) before the stop label i, so labels stay drawn above
                 // the track. The last terminus is pasted after the loop. This layout expects at
