@@ -200,16 +200,16 @@ namespace Bravetec.Commons.Utils
 		/// <returns></returns>
 		public static Double ExtractBigEndianInt64(byte[] buffer, ref int index)
 		{
-			// Advances index by 8; the two 32-bit halves are added together, not shifted apart, so
-			// the high half is not weighted by 2^32.
-			return (Double)(buffer[index++] << 24)
-				+ (buffer[index++] << 16)
-				+ (buffer[index++] << 8)
-				+ buffer[index++]
-				+ (buffer[index++] << 24)
-				+ (buffer[index++] << 16)
-				+ (buffer[index++] << 8)
-				+ buffer[index++];
+			// Advances index by 8; each 32-bit half is read unsigned and the high half, read
+			// first, is weighted by 2^32.
+			return (Double)(uint)(buffer[index++] << 24
+				| buffer[index++] << 16
+				| buffer[index++] << 8
+				| buffer[index++]) * 4294967296
+				+ (uint)(buffer[index++] << 24
+				| buffer[index++] << 16
+				| buffer[index++] << 8
+				| buffer[index++]);
 		}
 
 		/// <summary>
@@ -223,16 +223,16 @@ namespace Bravetec.Commons.Utils
 		/// <returns></returns>
 		public static Double ExtractLitleEndianInt64(byte[] buffer, ref int index)
 		{
-			// Same layout as the big-endian reader but with the bytes of each half in reverse
-			// order; the halves are also simply added.
-			return (Double)buffer[index++]
-				+ (buffer[index++] << 8)
-				+ (buffer[index++] << 16)
-				+ (buffer[index++] << 24)
-				+ buffer[index++]
-				+ (buffer[index++] << 8)
-				+ (buffer[index++] << 16)
-				+ (buffer[index++] << 24);
+			// Same as the big-endian reader with the bytes in reverse order: the low half comes
+			// first and the high half, read last, is weighted by 2^32.
+			return (uint)(buffer[index++]
+				| buffer[index++] << 8
+				| buffer[index++] << 16
+				| buffer[index++] << 24)
+				+ (Double)(uint)(buffer[index++]
+				| buffer[index++] << 8
+				| buffer[index++] << 16
+				| buffer[index++] << 24) * 4294967296;
 		}
 
 		#endregion Extract readers

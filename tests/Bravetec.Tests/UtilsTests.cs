@@ -57,6 +57,16 @@ namespace Bravetec.Tests
             Assert.Equal(0x1234, FormatConvertions.ExtractBigEndianInt16(buffer, ref index));
             Assert.Equal(-2, FormatConvertions.ExtractBigEndianInt32(buffer, ref index));
             Assert.Equal(6, index);
+
+            byte[] int64s = { 0, 0, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0x80, 0, 0, 0 };
+            index = 0;
+            Assert.Equal(4294967296, FormatConvertions.ExtractBigEndianInt64(int64s, ref index));
+            Assert.Equal(2147483648, FormatConvertions.ExtractBigEndianInt64(int64s, ref index));
+            Array.Reverse(int64s);
+            index = 0;
+            Assert.Equal(2147483648, FormatConvertions.ExtractLitleEndianInt64(int64s, ref index));
+            Assert.Equal(4294967296, FormatConvertions.ExtractLitleEndianInt64(int64s, ref index));
+            Assert.Equal(16, index);
         }
 
         [Fact]
