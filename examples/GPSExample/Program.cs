@@ -42,6 +42,7 @@ namespace Bravetec.Examples.GPS
             device.Close();
 
             UDPServer server = new UDPServer(udpPort);
+            server.InProgressMessage += (sender, e) => Console.WriteLine("UDP " + e.Criticity + ": " + e.Message);
             int received = 0;
             server.ReceivedData += (sender, e) =>
             {
