@@ -202,14 +202,8 @@ namespace Bravetec.Commons.Utils
 		{
 			// Advances index by 8; each 32-bit half is read unsigned and the high half, read
 			// first, is weighted by 2^32.
-			return (Double)(uint)(buffer[index++] << 24
-				| buffer[index++] << 16
-				| buffer[index++] << 8
-				| buffer[index++]) * 4294967296
-				+ (uint)(buffer[index++] << 24
-				| buffer[index++] << 16
-				| buffer[index++] << 8
-				| buffer[index++]);
+			return (Double)(uint)ExtractBigEndianInt32(buffer, ref index) * 4294967296
+				+ (uint)ExtractBigEndianInt32(buffer, ref index);
 		}
 
 		/// <summary>

@@ -530,17 +530,17 @@ namespace Bravetec.TilesProcessor.Engine
             {
                 this.sendInProgressInformationMessage("Processing line [" + lineNumber + "]...");
 
-                Bitmap bitmap = new Bitmap(backgroundMap);
-                Graphics bitmapGraphics = Graphics.FromImage(bitmap);
-
                 // A missing sections file returns null here: the line is already declared unknown
                 // and is skipped.
                 string[] stops = this.ExtractLineSections(lineNumber);
                 if (stops == null)
                 {
-                    bitmap.Dispose();
                     continue;
                 }
+
+                Bitmap bitmap = new Bitmap(backgroundMap);
+                Graphics bitmapGraphics = Graphics.FromImage(bitmap);
+
                 // Stop 0 and the section that leaves it are pasted when i is 1. The loop then
                 // pastes each section (i, i+1) before the stop label i, so labels stay drawn above
                 // the track. The last terminus is pasted after the loop. This layout expects at
