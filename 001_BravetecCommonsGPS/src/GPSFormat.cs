@@ -12,9 +12,9 @@ namespace Bravetec.Commons.GPS
 
         public static string WGS84FloatToString(decimal coordinate, int secondsPrecision)
         {
-            // Only the degrees keep the sign. Minutes and seconds come from the absolute value;
-            // for example, -47.5 gives "-47° 30' 0".
-            string result = Math.Truncate(coordinate) + "° ";
+            // Only the degrees keep the sign, even when they are 0. Minutes and seconds come from
+            // the absolute value; for example, -47.5 gives "-47° 30' 0" and -0.5 "-0° 30' 0".
+            string result = (coordinate < 0 ? "-" : "") + Math.Truncate(Math.Abs(coordinate)) + "° ";
             decimal separated = Math.Abs(coordinate) - Math.Truncate(Math.Abs(coordinate));
             decimal minutes = separated * 60;
             result += Math.Truncate(minutes) + "' ";

@@ -114,8 +114,9 @@ namespace Bravetec.Commons.GPS
 		public double DistanceTo(WGS84Point point)
 		{
             // Spherical law of cosines. Example: two points 1° of latitude apart on the same
-            // meridian give about 111195 m.
-            double distance = Math.Acos(Math.Sin(deg2rad(Latitude)) * Math.Sin(deg2rad(point.Latitude)) + Math.Cos(deg2rad(Latitude)) * Math.Cos(deg2rad(point.Latitude)) * Math.Cos(deg2rad(point.Longitude - Longitude))) * EARTH_RADIUS;
+            // meridian give about 111195 m. Rounding can push the cosine just above 1 for very
+            // close points, so it is held at 1.
+            double distance = Math.Acos(Math.Min(1, Math.Sin(deg2rad(Latitude)) * Math.Sin(deg2rad(point.Latitude)) + Math.Cos(deg2rad(Latitude)) * Math.Cos(deg2rad(point.Latitude)) * Math.Cos(deg2rad(point.Longitude - Longitude)))) * EARTH_RADIUS;
 
             return distance;
 		}

@@ -181,11 +181,11 @@ namespace Bravetec.Commons.Map
 		{
 			// 2π − θ rotates by −θ, which undoes Rotate.
 			double angle = 2 * Math.PI - RotationAngleRadians;
-			// The Point casts cut both rotated offsets toward zero, so the result is
-			// TopLeftGeoprojection plus whole units.
-			PointF point = new Point(
-				(int)(geoformatPosition.X * Math.Cos(angle) + geoformatPosition.Y * Math.Sin(angle)),
-				(int)(-geoformatPosition.X * Math.Sin(angle) + geoformatPosition.Y * Math.Cos(angle))
+			// Both rotated offsets keep their fractions, so the result is TopLeftGeoprojection
+			// plus the exact offsets.
+			PointF point = new PointF(
+				(float)(geoformatPosition.X * Math.Cos(angle) + geoformatPosition.Y * Math.Sin(angle)),
+				(float)(-geoformatPosition.X * Math.Sin(angle) + geoformatPosition.Y * Math.Cos(angle))
 			);
 
 			return new PointF(point.X + TopLeftGeoprojection.X, point.Y + TopLeftGeoprojection.Y);

@@ -23,6 +23,7 @@ namespace Bravetec.Tests
             Assert.Equal(47.5m, Math.Round(GPSFormat.Convert(4730m, PointFormat.DegreesMinutes, PointFormat.Degrees), 6));
             Assert.Equal(-47.5m, new WGS84Point(-4730m, 0m, PointFormat.DegreesMinutes).Latitude);
             Assert.Equal("-47° 30' 0\"0", GPSFormat.WGS84FloatToString(-47.5m));
+            Assert.Equal("-0° 30' 0\"0", GPSFormat.WGS84FloatToString(-0.5m));
         }
 
         [Fact]
@@ -41,6 +42,11 @@ namespace Bravetec.Tests
             System.Drawing.Point distances = origin.DistancesTo(east);
             Assert.InRange(distances.X, 9990, 10010);
             Assert.InRange(distances.Y, 0, 20);
+
+            // Identical points, and points on one parallel, are 0 m apart on the shared axis.
+            WGS84Point parallel = new WGS84Point(43.9m, 4m);
+            Assert.Equal(0, parallel.DistanceTo(parallel));
+            Assert.Equal(0, parallel.DistancesTo(new WGS84Point(43.9m, 5m)).Y);
         }
 
         [Fact]
@@ -67,6 +73,7 @@ namespace Bravetec.Tests
             Assert.Equal(new DateTime(2026, 3, 5, 8, 30, 15), device.FixDateTime);
             Assert.False(device.Fix);
             Assert.Equal(0m, device.Speed);
+            Assert.Equal(new DateTime(2026, 3, 15, 0, 30, 15), new RMC("$GPRMC,003015.50,A,4730.000,N,00315.000,E,,,150326,,*35").FixDateTime);
             Assert.Throws<ArgumentException>(() => new RMC("$GPRMC,083015,A*00"));
         }
 

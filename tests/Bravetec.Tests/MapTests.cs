@@ -41,8 +41,8 @@ namespace Bravetec.Tests
             Assert.InRange(middle.X, 199, 200);
             Assert.InRange(middle.Y, 99, 100);
             PointF back = turned.PixelToGeoformat(new Point(200, 100));
-            Assert.InRange(back.X, 1221, 1224);
-            Assert.InRange(back.Y, 2012, 2015);
+            Assert.Equal(1223.205, back.X, 1);
+            Assert.Equal(2013.397, back.Y, 1);
 
             // Draw angles are seen in the image: a horizontal line turns with the view.
             Assert.Equal(30, turned.GetDrawTangentOnPoint(new PointF(-10, 0), new PointF(0, 0), new PointF(10, 0)), 6);

@@ -64,10 +64,9 @@ namespace Bravetec.Commons.GPS.NMEA
 			// remove 1/100s
 			if (fieldsWithLast[TIME_INDEX].Contains("."))
 			{
-				// Truncating through int drops the hundredths and also any leading zero; for
-				// example, "083015.00" becomes "83015". The 5-character padding below restores
-				// that zero.
-				fieldsWithLast[TIME_INDEX] = ((int)Math.Truncate(decimal.Parse(fieldsWithLast[TIME_INDEX], CultureInfo.InvariantCulture.NumberFormat))).ToString();
+				// Truncating through int drops the hundredths; the six-digit format puts back the
+				// leading zeros, so "003015.00" becomes "003015".
+				fieldsWithLast[TIME_INDEX] = ((int)Math.Truncate(decimal.Parse(fieldsWithLast[TIME_INDEX], CultureInfo.InvariantCulture.NumberFormat))).ToString("000000");
 			}
 
 			// date management
