@@ -70,8 +70,9 @@ namespace Bravetec.Commons.Utils
 		public static string GetMd5Checksum (string filePath)
 		{
 			// FileMode.Open throws FileNotFoundException if the file is missing; the finally block
-			// closes the stream even when hashing fails.
-			FileStream sourceStream = new FileStream (filePath, FileMode.Open);
+			// closes the stream even when hashing fails. The file is only read, and may be open
+			// for writing elsewhere.
+			FileStream sourceStream = new FileStream (filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
 			try {
 				MD5 md5Provider = new MD5CryptoServiceProvider ();

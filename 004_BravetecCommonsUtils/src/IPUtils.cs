@@ -66,8 +66,9 @@ namespace Bravetec.Commons.Utils
                 foreach (var nic in n.GetIPProperties().UnicastAddresses)
                 {
                     // Returns the first local unicast address whose IPv4 mask puts it in the same
-                    // subnet as address, or null when there is none.
-                    if ((address.AddressFamily == nic.Address.AddressFamily) && (nic.IPv4Mask != null) && IsInSameSubnet(address, nic.Address, nic.IPv4Mask))
+                    // subnet as address, or null when there is none. An IPv6 address has no IPv4
+                    // mask to compare with.
+                    if ((address.AddressFamily == nic.Address.AddressFamily) && (nic.IPv4Mask != null) && (nic.IPv4Mask.AddressFamily == address.AddressFamily) && IsInSameSubnet(address, nic.Address, nic.IPv4Mask))
                     {
                         return nic.Address;
                     }
@@ -115,11 +116,12 @@ namespace Bravetec.Commons.Utils
             byte[] bfrom = IPAddress.Parse(from).GetAddressBytes();
             byte[] bto = IPAddress.Parse(to).GetAddressBytes();
 
-            for (int i1 = bfrom[0]; i1 <= bto[0]; i1++)
-                for (int i2 = bfrom[1]; i2 <= bto[1]; i2++)
-                    for (int i3 = bfrom[2]; i3 <= bto[2]; i3++)
-                        for (int i4 = bfrom[3]; i4 <= bto[3]; i4++)
-                            res.Add(i1 + "." + i2 + "." + i3 + "." + i4);
+            // Counts through the addresses as 32-bit numbers, so a range carries over octet
+            // boundaries: 192.0.2.255 is followed by 192.0.3.0.
+            long first = (long)bfrom[0] << 24 | (long)bfrom[1] << 16 | (long)bfrom[2] << 8 | bfrom[3];
+            long last = (long)bto[0] << 24 | (long)bto[1] << 16 | (long)bto[2] << 8 | bto[3];
+            for (long ip = first; ip <= last; ip++)
+                res.Add((ip >> 24) + "." + (ip >> 16 & 255) + "." + (ip >> 8 & 255) + "." + (ip & 255));
 
             return res;
         }

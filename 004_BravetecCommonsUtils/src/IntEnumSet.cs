@@ -233,7 +233,7 @@ namespace Bravetec.Commons.Utils
 				if (val >= 0 && val < 31)
 				{
 					// Value too high or negative not handled.
-					res += 1 << val;
+					res |= 1 << val;
 				}
 			}
 			return res;

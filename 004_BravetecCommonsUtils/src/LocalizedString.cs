@@ -78,8 +78,9 @@ namespace Bravetec.Commons.Utils
 			{
 				throw new ArgumentException("Null node for LocalizedString extraction");
 			}
-			// A node without children is read as a plain default value taken from its inner text.
-			if (node.ChildNodes.Count == 0)
+			// A node without children, or holding plain text, is read as a plain default value
+			// taken from its inner text.
+			if (node.ChildNodes.Count == 0 || node.FirstChild.NodeType == XmlNodeType.Text)
 			{
 				set(CultureInfo.InvariantCulture, node.InnerText);
 				return;

@@ -80,7 +80,9 @@ namespace Bravetec.Tests
             Assert.Throws<ArgumentException>(() => address.GetBroadcastAddress(IPAddress.Parse("ffff::")));
             Assert.True(IPUtils.CompareIPsV4("192.0.2.9", "192.0.2.10") < 0);
             Assert.Equal(0, IPUtils.CompareIPsV4("192.0.2.9", "192.0.2.9"));
-            Assert.Equal(new List<string> { "192.0.2.254", "192.0.2.255", "192.0.3.254", "192.0.3.255" }, IPUtils.GenerateIPsRange("192.0.2.254", "192.0.3.255"));
+            Assert.Equal(new List<string> { "192.0.2.254", "192.0.2.255", "192.0.3.0", "192.0.3.1" }, IPUtils.GenerateIPsRange("192.0.2.254", "192.0.3.1"));
+            // An IPv6 address has no IPv4 mask to share a subnet with.
+            Assert.Null(IPUtils.GetMyIPFor(IPAddress.Parse("2001:db8::1")));
         }
 
         [Fact]
@@ -98,6 +100,8 @@ namespace Bravetec.Tests
             Assert.False(set.ContainsAll(other));
             other.Remove(Day.Tuesday);
             Assert.True(set.ContainsAll(other));
+            set.Add(Day.Wednesday);
+            Assert.Equal(13, set.ToInt());
             set.Add(Day.Wednesday);
             Assert.Equal(13, set.ToInt());
             set.Fill(-1);
@@ -125,6 +129,8 @@ namespace Bravetec.Tests
             LocalizedString read = new LocalizedString(document.DocumentElement);
             Assert.Equal("Arrêt", read["fr"]);
             Assert.Equal("Stop", read.DefaultValue);
+            document.LoadXml("<name>Stop</name>");
+            Assert.Equal("Stop", new LocalizedString(document.DocumentElement).DefaultValue);
 
             LocalizedString joined = text.Concatenate(new LocalizedString("Bus", "de", "Bus"), " - ");
             Assert.Equal("Stop - Bus", joined.DefaultValue);
