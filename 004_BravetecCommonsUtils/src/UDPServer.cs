@@ -49,7 +49,7 @@ namespace Bravetec.Commons.Utils
 
 		#region private members
 
-		private bool shouldStop;
+		private volatile bool shouldStop;
 
 		/// <summary>
 		/// Buffer max length for the UDP server.
@@ -124,6 +124,10 @@ namespace Bravetec.Commons.Utils
 			catch (Exception e)
 			{
 				sendInProgressErrorMessage("Error while opening UDP receive socket at port [" + listeningPort + "]: " + e.Message);
+				if (receiveSocket != null)
+				{
+					receiveSocket.Close();
+				}
 				return false;
 			}
 			return true;
@@ -153,11 +157,13 @@ namespace Bravetec.Commons.Utils
 					Thread.Sleep(100);
 					continue;
 				}
-				if (ReceivedData != null)
+				// Read once, so a handler removed by another thread meanwhile cannot leave it null.
+				BinaryDataEventHandler receivedData = ReceivedData;
+				if (receivedData != null)
 				{
 					// Handlers run on the server thread; a slow handler delays the reading of the
 					// next packets.
-					ReceivedData(this, new BinaryDataEventArgs(data));
+					receivedData(this, new BinaryDataEventArgs(data));
 				}
 			}
 			// Server should stop here
@@ -232,11 +238,12 @@ namespace Bravetec.Commons.Utils
 									SocketType.Dgram,
 									ProtocolType.Udp);
 			IPEndPoint serverEndpoint = new IPEndPoint(ipa, port);
-			// Connect on a UDP socket only sets the default destination; no packets are exchanged.
-			sendSocket.Connect(serverEndpoint);
 			bool res = false;
 			try
 			{
+				// Connect on a UDP socket only sets the default destination; no packets are
+				// exchanged.
+				sendSocket.Connect(serverEndpoint);
 				// Returns true only when every byte was accepted for sending; it does not mean the
 				// data was delivered.
 				res = sendSocket.Send(data) == data.Length;

@@ -143,10 +143,12 @@ namespace Bravetec.Commons.View {
 
 		private String getListAsString(TextBox textBox) {
 			StringBuilder constraintsForProjectString = new StringBuilder();
+			int lineIndex = 0;
 			foreach (string constraint in textBox.Lines) {
 				// Any "|" inside a line becomes "/" so it cannot be mistaken for the separator;
-				// "a|b","c" is stored as "a/b | c".
-				constraintsForProjectString.Append((constraintsForProjectString.Length == 0 ? "" : " | ") + constraint.Replace("|", "/"));
+				// "a|b","c" is stored as "a/b | c". Every line but the first is preceded by the
+				// separator, so empty first lines are kept.
+				constraintsForProjectString.Append((lineIndex++ == 0 ? "" : " | ") + constraint.Replace("|", "/"));
 			}
 			return constraintsForProjectString.ToString();
 		}

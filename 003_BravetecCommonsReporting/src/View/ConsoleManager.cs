@@ -99,10 +99,15 @@ namespace Bravetec.Commons.Reporting.View
         /// <param name="criticity">Degré de criticité</param>
 		public void LogConsoleMessage(string message, MessageCriticity criticity)
         {
+            // Debug messages are filtered here as in socket_InProgressMessage, whatever the
+            // thread they are logged from.
+            if (criticity == MessageCriticity.Debug && !debug)
+            {
+                return;
+            }
             if (form.InvokeRequired)
             {
-                // Rerouting through socket_InProgressMessage means Debug messages logged from
-                // another thread are filtered there, while those logged on the UI thread are not.
+                // Rerouting through socket_InProgressMessage queues the call onto the UI thread.
                 form.BeginInvoke(new InProgressMessageHandler(socket_InProgressMessage), new object[] { this, new InProgressMessageEventArgs(message,criticity) } );
                 return;
             }
