@@ -326,6 +326,8 @@ namespace Bravetec.Tests
         public void K10PeriodsAreFoundAcrossRotatedFiles()
         {
             string folder = writeK10Logs();
+            // The oldest file starts within a session, on a time-only line.
+            File.WriteAllLines(Path.Combine(folder, "HttpIneoExchange.log.2"), new[] { logLine("08:59:00.000", info("12/12/2026", "08:59:00", "HLP")) });
             List<K10LogsPeriod> periods = new K10LogsExtractor().ExtractLoggedPeriod(folder);
 
             Assert.Equal(2, periods.Count);
@@ -419,6 +421,8 @@ namespace Bravetec.Tests
             string file = database.SaveToFile(folder);
             Assert.Equal(Path.Combine(folder, "00007-a_b.xml"), file);
             SharedDatabase loaded = SharedDatabase.LoadFromXMLFile(file);
+            // The loaded file is free to be written again.
+            Assert.Equal(file, database.SaveToFile(folder));
             Assert.Equal("<Gare & \"Port\">", loaded.GetValue(SharedDatabase.DestCourse_FIELD));
             Assert.Equal(SharedDatabase.FIELDS.Length, loaded.Count);
             Assert.Equal(7, SharedDatabase.GetDatasetMaxLag(folder));

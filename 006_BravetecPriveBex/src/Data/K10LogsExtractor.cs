@@ -85,11 +85,12 @@ namespace Bravetec.PriveBex.Data
                     }
 
                     // Time-only lines carry no usable date, so their time is taken from the
-                    // date-time field of the merged data instead.
+                    // date-time field of the merged data instead. Before the first initialization
+                    // message there is no session to merge into, and the line is left as read.
                     if (info.HasDate == false)
                     {
                         XmlNode infoNode = getInfoNode(info.Message);
-                        if (infoNode == null) continue;
+                        if (infoNode == null || currentDatabase == null) continue;
 
                         currentDatabase = currentDatabase.Merge(infoNode);
 

@@ -163,8 +163,6 @@ namespace Bravetec.PriveBex.Data
                         this.lag += 10;
                         this.updateLag(random, newDatabase, this.lag);
                         newDatabase.SaveToFile(folderPath);
-
-                        isDeviating = false;
                     }
                     else
                     {
@@ -194,6 +192,7 @@ namespace Bravetec.PriveBex.Data
                     this.lag += (isDeviating ? this.stopsData[lastStopIndex].TimeArrivingAtStop : 0) + this.stopsData[lastStopIndex].TimeToNext;
                     this.updateLag(random, newDatabase, this.lag);
                     newDatabase.SaveToFile(folderPath);
+                    isDeviating = false;
 
                     // Advances by one even if deviating stops were skipped; shortStopDescription
                     // then shows the last stop reached by order, not stop i.
@@ -266,6 +265,7 @@ namespace Bravetec.PriveBex.Data
 
             int rowIndex = 0;
             this.stopsData.Clear();
+            this.messagesData.Clear();
             Random random = new Random();
             // Cleared before reading; routeData is overwritten again by row 1, so this mostly
             // resets Start when that row is missing.

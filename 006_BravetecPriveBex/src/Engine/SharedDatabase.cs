@@ -177,11 +177,12 @@ namespace Bravetec.PriveBex.Engine
 		public string ToXml(bool forceTime)
 		{
 			string result = "<info>";
-			// Both fields are set from separate calls to DateTime.Now, so across midnight the date
-			// and the time can come from different days.
+			// Both fields are set from one reading of DateTime.Now, so across midnight the date
+			// and the time come from the same day.
 			if(forceTime) {
-				fields[Date_FIELD].Value = DateTimeToDateString(DateTime.Now);
-				fields[Heure_FIELD].Value = DateTimeToTimeString(DateTime.Now);
+				DateTime now = DateTime.Now;
+				fields[Date_FIELD].Value = DateTimeToDateString(now);
+				fields[Heure_FIELD].Value = DateTimeToTimeString(now);
 			}
 			foreach (Field field in this)
 			{
@@ -394,9 +395,10 @@ namespace Bravetec.PriveBex.Engine
 			SharedDatabase result = new SharedDatabase();
 			result.lag = lag;
 			result.name = name;
-			XmlReader reader = XmlReader.Create(filePath);
 			XmlDocument infoDoc = new XmlDocument();
-			infoDoc.Load(reader);
+			using (XmlReader reader = XmlReader.Create(filePath)) {
+				infoDoc.Load(reader);
+			}
 			XmlNode root = infoDoc.SelectSingleNode("info");
 			string value;
 			// Fields are added in file order, so the list order follows the file, and a field
