@@ -118,8 +118,8 @@ namespace Bravetec.TilesProcessor
             int lineViewWidth = 10;
             int lineViewHeight = lineViewWidth * this.previewUnitPerPixel;
             // Square preview. Example: a half diagonal of 1000 with 10 units per pixel gives
-            // 120×120 pixels, while the bounds below span 2200 units each way.
-            this.previewPixelSize = new Size((int)(distanceToCenter / this.previewUnitPerPixel) + (2 * lineViewWidth), (int)(distanceToCenter / this.previewUnitPerPixel) + (2 * lineViewWidth));
+            // 220×220 pixels, as the bounds below span 2200 units each way.
+            this.previewPixelSize = new Size((int)(2 * distanceToCenter / this.previewUnitPerPixel) + (2 * lineViewWidth), (int)(2 * distanceToCenter / this.previewUnitPerPixel) + (2 * lineViewWidth));
             this.previewTopLeftGeoformat = new PointF(this.lineViewCenterGeoformat.X - distanceToCenter - lineViewHeight, this.lineViewCenterGeoformat.Y + distanceToCenter + lineViewHeight);
             this.previewBottomRightGeoformat = new PointF(this.lineViewCenterGeoformat.X + distanceToCenter + lineViewHeight, this.lineViewCenterGeoformat.Y - distanceToCenter - lineViewHeight);
 
@@ -497,7 +497,8 @@ namespace Bravetec.TilesProcessor
         {
             if(to.X == from.X)
             {
-                return (to.Y > from.Y ? 0 : 180);
+                // Pixel Y grows downwards: a segment going down points at 270, one going up at 90.
+                return (to.Y > from.Y ? 270 : 90);
             }
             // For non-vertical segments, returns degrees in [0,360), counter-clockwise as seen on
             // screen with 0 to the right. Example: (0,0)→(10,-10) gives 45, and (0,0)→(-10,10)
@@ -617,6 +618,7 @@ namespace Bravetec.TilesProcessor
             double segmentAngleWest = 360 - GetSegmentPixelAngle(segmentStart, segmentEnd);
             Image rotatedBullet = LineViewManager.RotateImage(bullet, (float)segmentAngleWest, -1);
             graphics.DrawImage(rotatedBullet, new Point(bulletPoint.X - (rotatedBullet.Width / 2), bulletPoint.Y - (rotatedBullet.Height / 2)));
+            rotatedBullet.Dispose();
         }
         #endregion Route
     }

@@ -231,5 +231,42 @@ namespace Bravetec.Tests
             Assert.Equal("16,95", File.ReadAllText(Path.Combine(tmp, "stops-3s", "1-t.png.pos")));
             Assert.Equal("176,95", File.ReadAllText(Path.Combine(tmp, "stops-3s", "3-t.png.pos")));
         }
+
+        [Fact]
+        public void LabelsAreCutApartFromTheStopMarkersAndStopsOffTheImageAreSkipped()
+        {
+            string baseFolder = TilesBaseFolder.Create();
+            string input = TilesBaseFolder.Input(baseFolder);
+            // Terminus 1 (20,100) and 3 (180,100) end their labels at the stop's pixel, and each
+            // label's arm ends one pixel from where the other stop's marker is drawn.
+            using (Bitmap terminus = new Bitmap(200, 200, PixelFormat.Format32bppArgb))
+            {
+                using (Graphics graphics = Graphics.FromImage(terminus))
+                {
+                    graphics.FillRectangle(Brushes.Black, 10, 90, 11, 11);
+                    graphics.FillRectangle(Brushes.Black, 10, 100, 1, 31);
+                    graphics.FillRectangle(Brushes.Black, 10, 130, 174, 1);
+                    graphics.FillRectangle(Brushes.Black, 183, 102, 1, 29);
+                    graphics.FillRectangle(Brushes.Black, 170, 90, 11, 11);
+                    graphics.FillRectangle(Brushes.Black, 170, 70, 1, 20);
+                    graphics.FillRectangle(Brushes.Black, 23, 70, 148, 1);
+                    graphics.FillRectangle(Brushes.Black, 23, 70, 1, 32);
+                }
+                terminus.Save(Path.Combine(input, "layers-3s", "terminus.png"), ImageFormat.Png);
+            }
+            // Stop 4 lies left of the image.
+            File.WriteAllText(Path.Combine(input, "stops", "4.json"),
+                "{\"type\":\"FeatureCollection\",\"features\":[{\"type\":\"Feature\",\"properties\":{\"UUID\":\"4\"},\"geometry\":{\"type\":\"Point\",\"coordinates\":[-100,500]}}]}");
+            using (FormMain form = new FormMain())
+            {
+                form.SetBaseFolder(baseFolder);
+                form.CreateEngine().Separate3StopsViewTerminus();
+            }
+
+            string labels = Path.Combine(baseFolder, "tmp", "stops-3s");
+            Assert.Equal("10,90", File.ReadAllText(Path.Combine(labels, "1-t.png.pos")));
+            Assert.Equal("23,70", File.ReadAllText(Path.Combine(labels, "3-t.png.pos")));
+            Assert.False(File.Exists(Path.Combine(labels, "4-t.png")));
+        }
     }
 }

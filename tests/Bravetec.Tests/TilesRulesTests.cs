@@ -76,7 +76,7 @@ namespace Bravetec.Tests
             Assert.Equal(3f, LineViewManager.DistanceToSegment(new PointF(0, 0), new PointF(10, 0), new PointF(4, 3)));
             Assert.Equal(45, LineViewManager.GetSegmentPixelAngle(new Point(0, 0), new Point(10, -10)), 6);
             Assert.Equal(225, LineViewManager.GetSegmentPixelAngle(new Point(0, 0), new Point(-10, 10)), 6);
-            Assert.Equal(0, LineViewManager.GetSegmentPixelAngle(new Point(0, 0), new Point(0, 10)));
+            Assert.Equal(270, LineViewManager.GetSegmentPixelAngle(new Point(0, 0), new Point(0, 10)));
 
             // Stops cut the line into one section each, from the previous stop to the next.
             List<PointF> line = Enumerable.Range(0, 11).Select(i => new PointF(i * 10, 0)).ToList();

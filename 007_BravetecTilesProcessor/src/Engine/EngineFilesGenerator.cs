@@ -112,6 +112,7 @@ namespace Bravetec.TilesProcessor.Engine
             var boundInfo = extractImageBoundsInfo(imagePath);
             if (boundInfo == null)
             {
+                bullet.Dispose();
                 return;
             }
 
@@ -144,6 +145,9 @@ namespace Bravetec.TilesProcessor.Engine
 
             Bitmap unmaskedBitmap = new Bitmap(bitmap.Width, bitmap.Height, bitmap.PixelFormat);
             unmaskedBitmap.SetResolution(90, 90);
+            // The stop markers go on a copy kept for the control image, so that no later fill
+            // reaches them.
+            Bitmap checkBitmap = (Bitmap)bitmap.Clone();
 
             foreach (string positionFile in positionFiles)
             {
@@ -190,8 +194,8 @@ namespace Bravetec.TilesProcessor.Engine
                     }
 
                     // Affichage d'un rectangle
-                    Graphics.FromImage(bitmap).DrawRectangle(new Pen(Color.Red), point.X - 1, point.Y - 1, 3, 3);
-                    Graphics.FromImage(bitmap).DrawString(stopId, new Font(FontFamily.GenericSansSerif, 12), Brushes.Red, point);
+                    Graphics.FromImage(checkBitmap).DrawRectangle(new Pen(Color.Red), point.X - 1, point.Y - 1, 3, 3);
+                    Graphics.FromImage(checkBitmap).DrawString(stopId, new Font(FontFamily.GenericSansSerif, 12), Brushes.Red, point);
 
                     // On notifie qu'une progression a été effectuée
                     progression(progressionCount++);
@@ -199,10 +203,12 @@ namespace Bravetec.TilesProcessor.Engine
             }
 
             // Sauvegarde des images de controle
-            bitmap.Save(Path.Combine(paths.GetCheckFolder(viewType), Path.GetFileNameWithoutExtension(imagePath) + ".pos.png"));
+            checkBitmap.Save(Path.Combine(paths.GetCheckFolder(viewType), Path.GetFileNameWithoutExtension(imagePath) + ".pos.png"));
 
             bullet.Dispose();
             bitmap.Dispose();
+            checkBitmap.Dispose();
+            unmaskedBitmap.Dispose();
         }
 
         #endregion
@@ -364,6 +370,7 @@ namespace Bravetec.TilesProcessor.Engine
                 // The unserved image is cut against the control mask built from the served image,
                 // and its pieces are named with the unserved section names.
                 cutTrack(exportFolder, unservedTrackBitmap, controlBitmap, sectionPoints, unservedSectionNames, progressionCount);
+                unservedTrackBitmap.Dispose();
             }
             controlBitmap.Dispose();
         }
@@ -735,6 +742,7 @@ namespace Bravetec.TilesProcessor.Engine
                 }
 
                 // Libération des bitmaps
+                finalBitmapGraphics.Dispose();
                 finalBitmap.Dispose();
                 finalBitmap = null;
                 routeBitmap.Dispose();
@@ -820,6 +828,11 @@ namespace Bravetec.TilesProcessor.Engine
             Bitmap backgroundBitmap = new Bitmap(paths.GetMapLayer3StopsViewFile());
             backgroundBitmap.SetResolution(90, 90);
             var backgroundBounds = extractImageBoundsInfo(paths.GetMapLayer3StopsViewFile());
+            if (backgroundBounds == null)
+            {
+                backgroundBitmap.Dispose();
+                return;
+            }
             var backgroundTransformation = new Bravetec.Commons.Map.GeoTransformation(backgroundBounds.TopLeft, backgroundBounds.BottomRight, backgroundBitmap.Size);
 
             // 2. Extraction du fichier maitre des tuiles
@@ -899,7 +912,9 @@ namespace Bravetec.TilesProcessor.Engine
             // outside the source stay transparent.
             System.Drawing.Bitmap newBitmap = new System.Drawing.Bitmap(SECTIONS_VIEW_WIDTH, SECTIONS_VIEW_HEIGHT);
             newBitmap.SetResolution(90, 90);
-            Graphics.FromImage(newBitmap).DrawImage(bitmap, 0, 0, new Rectangle(pixelTarget, new Size(SECTIONS_VIEW_WIDTH, SECTIONS_VIEW_HEIGHT)), GraphicsUnit.Pixel);
+            Graphics newBitmapGraphics = Graphics.FromImage(newBitmap);
+            newBitmapGraphics.DrawImage(bitmap, 0, 0, new Rectangle(pixelTarget, new Size(SECTIONS_VIEW_WIDTH, SECTIONS_VIEW_HEIGHT)), GraphicsUnit.Pixel);
+            newBitmapGraphics.Dispose();
             newBitmap.Save(rootFileName + ".png", System.Drawing.Imaging.ImageFormat.Png);
             newBitmap.Dispose();
             newBitmap = null;
@@ -1158,7 +1173,7 @@ namespace Bravetec.TilesProcessor.Engine
         private Rectangle copyAdjacentPixels(Point startPosition, CopyData copyData)
         {
             // Controle de la position initiales dans les bitmaps 
-            if (startPosition.X >= copyData.ToBitmap.Width || startPosition.Y >= copyData.ToBitmap.Height)
+            if (startPosition.X < 0 || startPosition.Y < 0 || startPosition.X >= copyData.ToBitmap.Width || startPosition.Y >= copyData.ToBitmap.Height)
             {
                 return new Rectangle();
             }

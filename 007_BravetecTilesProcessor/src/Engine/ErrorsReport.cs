@@ -35,14 +35,14 @@ namespace Bravetec.TilesProcessor.Engine
 			// A missing or bad CSV file is only written to the console; the report then shows
 			// unnamed stops as "(??)". Rows read before the error are kept.
 			try {
-				CSVFileReader reader = new CSVFileReader(stopNamesFilePath, EmptyLineBehavior.EndOfFile);
-
-				List<string> fields = new List<string>();
-				while (reader.ReadRow(fields)) {
-					// Rows with fewer than two fields are skipped. A repeated stop id makes Add
-					// throw, which ends the reading at that row.
-					if (fields.Count >= 2)
-						stopNames.Add(fields[0], fields[1]);
+				using (CSVFileReader reader = new CSVFileReader(stopNamesFilePath, EmptyLineBehavior.EndOfFile)) {
+					List<string> fields = new List<string>();
+					while (reader.ReadRow(fields)) {
+						// Rows with fewer than two fields are skipped. A repeated stop id makes Add
+						// throw, which ends the reading at that row.
+						if (fields.Count >= 2)
+							stopNames.Add(fields[0], fields[1]);
+					}
 				}
 			} catch(Exception e) {
 				System.Console.WriteLine(e.Message);

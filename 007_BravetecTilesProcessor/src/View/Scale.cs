@@ -83,14 +83,13 @@ namespace Bravetec.TilesProcessor.View
         }
 
         /// <summary>
-        /// Rotates the offset from the top-left corner by -RotationAngle. The result is truncated
-        /// to whole units through a Point, so sub-unit precision is lost.
+        /// Rotates the offset from the top-left corner by -RotationAngle, keeping its fractions.
         /// </summary>
         public PointF Rotate(PointF geoformatPosition)
         {
             PointF sizeVector = new PointF(geoformatPosition.X - TopLeftGeoprojection.X, geoformatPosition.Y - TopLeftGeoprojection.Y);
-            return new Point((int)(sizeVector.X*Math.Cos(RotationAngle) + sizeVector.Y*Math.Sin(RotationAngle)),
-                (int)(-sizeVector.X*Math.Sin(RotationAngle) + sizeVector.Y*Math.Cos(RotationAngle)));
+            return new PointF((float)(sizeVector.X*Math.Cos(RotationAngle) + sizeVector.Y*Math.Sin(RotationAngle)),
+                (float)(-sizeVector.X*Math.Sin(RotationAngle) + sizeVector.Y*Math.Cos(RotationAngle)));
         }
 
         /// <summary>
