@@ -357,6 +357,7 @@ namespace Bravetec.PriveBex.Data
                 row.Clear();
                 rowIndex += 1;
             }
+            reader.Dispose();
         }
 
         private static StopStatus stringToStopStatus(string statusString)
