@@ -118,8 +118,10 @@ namespace Bravetec.Commons.Utils
 
             // Counts through the addresses as 32-bit numbers, so a range carries over octet
             // boundaries: 192.0.2.255 is followed by 192.0.3.0.
-            long first = (long)bfrom[0] << 24 | (long)bfrom[1] << 16 | (long)bfrom[2] << 8 | bfrom[3];
-            long last = (long)bto[0] << 24 | (long)bto[1] << 16 | (long)bto[2] << 8 | bto[3];
+            int index = 0;
+            long first = (uint)FormatConvertions.ExtractBigEndianInt32(bfrom, ref index);
+            index = 0;
+            long last = (uint)FormatConvertions.ExtractBigEndianInt32(bto, ref index);
             for (long ip = first; ip <= last; ip++)
                 res.Add((ip >> 24) + "." + (ip >> 16 & 255) + "." + (ip >> 8 & 255) + "." + (ip & 255));
 
