@@ -49,15 +49,15 @@ namespace Bravetec.Commons.GPS
                 case (PointFormat.DegreesMinutesSeconds):
                     // DMS input is packed as DDDMMSS. Example: 472530 gives 30 s, 25.5 min and
                     // 47.425°.
-                    seconds = (decimal)(Math.Abs(angle) % 100);
+                    seconds = Math.Abs(angle) % 100;
                     minutes = (seconds / 60) + ((int)(Math.Abs(angle) / 100) % 100);
                     degrees = Math.Truncate(Math.Abs(angle) / 10000) + minutes / 60;
                     break;
                 case (PointFormat.DegreesMinutes):
                     // DM input is packed as DDDMM.mmm. Example: 4730.5 gives 30.5 min and about
                     // 47.508333°.
-                    minutes = (decimal)(Math.Abs(angle) % 100);
-                    seconds = (decimal)((minutes * 60) % 60);
+                    minutes = Math.Abs(angle) % 100;
+                    seconds = (minutes * 60) % 60;
                     degrees = Math.Truncate(Math.Abs(angle) / 100) + minutes / 60;
                     break;
                 case (PointFormat.Degrees):
