@@ -58,7 +58,7 @@ namespace Bravetec.Commons.Reporting.View
         /// </summary>
         public void  addOperationInProgress(OperationInProgress op)
 		{
-			op.InProgressMessage  += new InProgressMessageHandler(socket_InProgressMessage);
+			op.InProgressMessage  += new InProgressMessageHandler(OnInProgressMessage);
 		}
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Bravetec.Commons.Reporting.View
         /// </summary>
         public void  removeOperationInProgress(OperationInProgress op)
 		{
-			op.InProgressMessage  -= new InProgressMessageHandler(socket_InProgressMessage);
+			op.InProgressMessage  -= new InProgressMessageHandler(OnInProgressMessage);
 		}
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Bravetec.Commons.Reporting.View
         /// </summary>
         /// <param name="sender">Operation Remontant l'information</param>
         /// <param name="e">Arguements contenant les informations à remonter</param>
-		private void socket_InProgressMessage(object sender, InProgressMessageEventArgs e)
+		private void OnInProgressMessage(object sender, InProgressMessageEventArgs e)
 		{
             // Debug messages are filtered before the thread check, so they are never queued onto
             // the UI thread.
@@ -86,7 +86,7 @@ namespace Bravetec.Commons.Reporting.View
             {
                 // BeginInvoke queues the call without waiting, so the operation is not blocked by
                 // the UI. Messages from one thread keep their order.
-                form.BeginInvoke(new InProgressMessageHandler(socket_InProgressMessage), new object[] { sender, e });
+                form.BeginInvoke(new InProgressMessageHandler(OnInProgressMessage), new object[] { sender, e });
                 return;
             }
             this.logConsoleMessageInsideThread(e.Message, e.Criticity);
@@ -99,7 +99,7 @@ namespace Bravetec.Commons.Reporting.View
         /// <param name="criticity">Degré de criticité</param>
 		public void LogConsoleMessage(string message, MessageCriticity criticity)
         {
-            // Debug messages are filtered here as in socket_InProgressMessage, whatever the
+            // Debug messages are filtered here as in OnInProgressMessage, whatever the
             // thread they are logged from.
             if (criticity == MessageCriticity.Debug && !debug)
             {
@@ -107,8 +107,8 @@ namespace Bravetec.Commons.Reporting.View
             }
             if (form.InvokeRequired)
             {
-                // Rerouting through socket_InProgressMessage queues the call onto the UI thread.
-                form.BeginInvoke(new InProgressMessageHandler(socket_InProgressMessage), new object[] { this, new InProgressMessageEventArgs(message,criticity) } );
+                // Rerouting through OnInProgressMessage queues the call onto the UI thread.
+                form.BeginInvoke(new InProgressMessageHandler(OnInProgressMessage), new object[] { this, new InProgressMessageEventArgs(message,criticity) } );
                 return;
             }
 
