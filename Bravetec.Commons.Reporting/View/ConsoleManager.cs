@@ -99,20 +99,9 @@ namespace Bravetec.Commons.Reporting.View
         /// <param name="criticity">Degré de criticité</param>
 		public void LogConsoleMessage(string message, MessageCriticity criticity)
         {
-            // Debug messages are filtered here as in OnInProgressMessage, whatever the
-            // thread they are logged from.
-            if (criticity == MessageCriticity.Debug && !debug)
-            {
-                return;
-            }
-            if (form.InvokeRequired)
-            {
-                // Rerouting through OnInProgressMessage queues the call onto the UI thread.
-                form.BeginInvoke(new InProgressMessageHandler(OnInProgressMessage), new object[] { this, new InProgressMessageEventArgs(message,criticity) } );
-                return;
-            }
-
-            this.logConsoleMessageInsideThread(message, criticity);
+            // OnInProgressMessage filters Debug messages on every thread and queues the call onto
+            // the UI thread when needed.
+            OnInProgressMessage(this, new InProgressMessageEventArgs(message,criticity));
         }
 
         /// <summary>
